@@ -1,0 +1,20 @@
+using System;
+using BIMS_RuntimeService;
+
+namespace BIMS_ServerHostClient
+{
+    class Program
+    {
+        /// <summary>
+        /// 启动各运行服务，按回车键停止
+        /// </summary>
+        static void Main(string[] args)
+        {
+            TimeCountService.StartService();
+
+            Console.ReadLine();
+
+            TimeCountService.StopService();
+        }
+    }
+}
