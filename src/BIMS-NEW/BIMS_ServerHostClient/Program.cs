@@ -11,9 +11,13 @@ namespace BIMS_ServerHostClient
         static void Main(string[] args)
         {
             TimeCountService.StartService();
+            DataClearService.StartService();
+            MySQLDBAutoBackupService.Start();
 
             Console.ReadLine();
 
+            MySQLDBAutoBackupService.Stop();
+            DataClearService.SstopService();
             TimeCountService.StopService();
         }
     }
