@@ -13,9 +13,12 @@ namespace BIMS_ServerHostClient
             TimeCountService.StartService();
             DataClearService.StartService();
             MySQLDBAutoBackupService.Start();
+            SQLServiceHARFS.load_data_from_local();
+            SQLServiceHARFS.thread_upload_start();
 
             Console.ReadLine();
 
+            SQLServiceHARFS.thread_upload_stop();
             MySQLDBAutoBackupService.Stop();
             DataClearService.SstopService();
             TimeCountService.StopService();

@@ -1,4 +1,8 @@
+using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Linq;
+using BIMS_DBA.Helper;
 using BIMS_DBA.DAL;
 using BIMS_DBA.Model;
 
@@ -29,7 +33,7 @@ namespace BIMS_DBA.BLL
         public static bool TableIsExistByTableName(string tableName, string connStr)
         {
             DataTable dt = OdbcHelper.ExecuteDataTable("SELECT COUNT(*) FROM information_schema.TABLES WHERE TABLE_SCHEMA=DATABASE() AND TABLE_NAME=" + OdbcHelper.Quote(tableName), connStr);
-            return dt.Rows.Count > 0 && System.Convert.ToInt32(dt.Rows[0][0]) > 0;
+            return dt.Rows.Count > 0 && Convert.ToInt32(dt.Rows[0][0]) > 0;
         }
 
         /// <summary>
@@ -58,6 +62,88 @@ namespace BIMS_DBA.BLL
         {
             DataTable dt = OdbcHelper.ExecuteDataTable("SELECT @@basedir", connStr);
             return dt.Rows.Count == 0 ? "" : dt.Rows[0][0].ToString().TrimEnd('/', '\\') + "/";
+        }
+
+        public static List<NDBRecord_STD_HARFS> SelectHarfsStandard(NDBQuery_STD_HARFS query, string connStr)
+        {
+            using (ModelHandler<NDBRecord_STD_HARFS> mh = new ModelHandler<NDBRecord_STD_HARFS>())
+                return mh.FillModel(OdbcHelper.ExecuteDataTable("SELECT * FROM " + ConnectionString.TABEmployeeStandard, connStr));
+        }
+
+        /// <summary>
+        /// 卡号与工号的绑定(列 CodeID、WorkID)，条件为 "" 时不限
+        /// </summary>
+        public static DataTable SelectIDBinding(string codeID, string workID, string connStr)
+        {
+            string sql = "SELECT CodeID, WorkID FROM " + ConnectionString.TABIDBinding + " WHERE 1=1";
+            if (codeID.Length > 0) sql += " AND CodeID=" + OdbcHelper.Quote(codeID);
+            if (workID.Length > 0) sql += " AND WorkID=" + OdbcHelper.Quote(workID);
+            return OdbcHelper.ExecuteDataTable(sql, connStr);
+        }
+
+        /// <summary>
+        /// 各表的最后修改时间(列 TabName、ModifyTime)
+        /// </summary>
+        public static DataTable SelectModifyTime(string connStr)
+        {
+            return OdbcHelper.ExecuteDataTable("SELECT TabName, ModifyTime FROM table_modifytime", connStr);
+        }
+
+        public static List<NDBRecord_Model> SelectFailedSql(NDBQuery_FAILEDSQL query, string connStr)
+        {
+            using (ModelHandler<NDBRecord_FAILEDSQL> mh = new ModelHandler<NDBRecord_FAILEDSQL>())
+                return new List<NDBRecord_Model>(mh.FillModel(OdbcHelper.ExecuteDataTable("SELECT * FROM table_failed_sql WHERE Sql_IP=" + OdbcHelper.Quote(query.Sql_IP), connStr)));
+        }
+
+        public static bool DelFailedSql(int onlyKey, string connStr)
+        {
+            return RunSql("DELETE FROM table_failed_sql WHERE OnlyKey=" + onlyKey, connStr);
+        }
+
+        /// <summary>
+        /// 记录一卡通的发卡站点
+        /// </summary>
+        public static bool UpdateEmployeeCardInfo(NDBRecord_CARD record, string connStr)
+        {
+            return RunSql("INSERT INTO table_card (CardID, StationIP) VALUES (" + OdbcHelper.Quote(record.CardID) + ", " + OdbcHelper.Quote(record.StationIP) +
+                ") ON DUPLICATE KEY UPDATE StationIP=VALUES(StationIP)", connStr);
+        }
+
+        public static bool UploadImage(string cardID, byte[] imageData, string connStr)
+        {
+            return OdbcHelper.ExecuteNonQuery("UPDATE table_card SET CardImage=? WHERE CardID=?", connStr, imageData, cardID) >= 0;
+        }
+
+        /// <summary>
+        /// 更新站点软件的运行状态(每个站点一行)
+        /// </summary>
+        public static bool InsertServerMonitorData_StationSoft(NDBRecord_ServerMonitor_Station record, string connStr)
+        {
+            return RunSql(String.Format("REPLACE INTO table_servermonitor_station (StationIP, ServerHostClientStatus, FTServerHostClientStatus, Descb) VALUES ({0}, {1}, {2}, {3})",
+                OdbcHelper.Quote(record.StationIP), record.ServerHostClientStatus, record.FTServerHostClientStatus, OdbcHelper.Quote(record.Descb)), connStr);
+        }
+
+        /// <summary>
+        /// 执行人脸信息查询语句，返回第一行，无结果返回 null
+        /// </summary>
+        public static NDBRecord_Model RunSql_dt(string sql, string connStr)
+        {
+            using (ModelHandler<NDBRecord_EmployeeFaceInfo> mh = new ModelHandler<NDBRecord_EmployeeFaceInfo>())
+                return mh.FillModel(OdbcHelper.ExecuteDataTable(sql, connStr)).FirstOrDefault();
+        }
+
+        public static DataTable SelectSTDVideoFileBackup(NDBQuery_STDVideoFileBackup query, string connStr)
+        {
+            return OdbcHelper.ExecuteDataTable("SELECT * FROM table_stdvideo_backup WHERE Flag=" + query.Flag, connStr);
+        }
+
+        /// <summary>
+        /// 电子工号牌的显示内容，无结果返回 null
+        /// </summary>
+        public static NDBRecord_Model SelectWorkNumberCardInfo(string connStr)
+        {
+            using (ModelHandler<NDBRecord_WorkNumberCard> mh = new ModelHandler<NDBRecord_WorkNumberCard>())
+                return mh.FillModel(OdbcHelper.ExecuteDataTable("SELECT * FROM table_worknumbercard", connStr)).FirstOrDefault();
         }
     }
 }

@@ -60,5 +60,21 @@ namespace BIMS_DBA.DAL
             if (keys.Count == 0) return "";
             return "UPDATE " + check_prefix + workID + " SET FileHasDelete=1 WHERE OnlyKey IN (" + String.Join(",", keys) + ")";
         }
+
+        /// <summary>
+        /// 记录标准考核录像的备份路径
+        /// </summary>
+        public static string UpdateSDTVideoBackupPathSql(string cCode, string path)
+        {
+            return "UPDATE table_stdvideo_backup SET BackupPath=" + OdbcHelper.Quote(path) + ", Flag=1 WHERE cCode=" + OdbcHelper.Quote(cCode) + ";";
+        }
+
+        /// <summary>
+        /// 删除标准考核录像的备份记录
+        /// </summary>
+        public static string DeleteSDTVideoBackupSql(int onlyKey)
+        {
+            return "DELETE FROM table_stdvideo_backup WHERE OnlyKey=" + onlyKey + ";";
+        }
     }
 }
