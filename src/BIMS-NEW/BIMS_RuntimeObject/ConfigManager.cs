@@ -42,9 +42,13 @@ namespace BIMS_RuntimeObject
 
         /// <summary>
         /// 各服务工作时持有的全局信号量
+        /// (数据上传线程休眠时也持有一个，故可同时有两个服务工作)
         /// </summary>
         public static Semaphore globalThreadSemaphore = new Semaphore(2, 2);
 
+        /// <summary>
+        /// 标准录像备份目录、电子工号牌图片目录及格式、广告视频目录
+        /// </summary>
         public static string STDVideoFileBackupPath;
         public static string elecWorkCardImgPath;
         public static string ImgFormat;
