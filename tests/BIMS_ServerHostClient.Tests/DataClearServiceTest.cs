@@ -15,16 +15,9 @@ namespace BIMS_ServerHostClient.Tests
 {
     public class DataClearServiceTest
     {
-        static string NewFile(DateTime lastWrite)
-        {
-            string file = Path.GetTempFileName();
-            File.SetLastWriteTime(file, lastWrite);
-            return file;
-        }
-
         static string AddRecord(DateTime recordTime, int isStandard)
         {
-            string video = NewFile(DateTime.Now);
+            string video = Path.GetTempFileName();
             PermissionBLL.InsertEmployeeAssess(new NDBRecord_HARFSObjectAssessment { RecordPath = video, RecordTime = recordTime, IsStandard = isStandard }, "T9001", ConnectionString.connectionString);
             return video;
         }
