@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
+using System.Linq;
 using System.Threading;
 using BIMS_DBA.BLL;
 using BIMS_DBA.DAL;
@@ -53,17 +55,20 @@ namespace BIMS_ServerHostClient.Tests
             foreach (string conn in new[] { center, local })
                 Assert.Equal(record.RecordPath, Scalar("SELECT RecordPath FROM table_check_H3", conn));
 
-            PermissionBLL.RunSql("DROP TABLE IF EXISTS table_check_H4", center);
-            PermissionBLL.RunSql("CREATE TABLE table_check_H4 (OnlyKey INT)", center);
-            SQLFailedRecord.ClearAllRecord();
+            foreach (string conn in new[] { center, local })
+            {
+                PermissionBLL.RunSql("DROP TABLE IF EXISTS table_check_H4", conn);
+                PermissionBLL.RunSql("CREATE TABLE table_check_H4 (OnlyKey INT)", conn);
+            }
+            File.Delete(SQLFailedRecord.FilePath);
             Assert.False(SQLServiceHARFS.upload_record_assess_to_center("H4", record));
+            Assert.False(SQLServiceHARFS.upload_record_assess_to_local("H4", record));
             List<SQLFailedRecord.InsertRecord> inserts = new List<SQLFailedRecord.InsertRecord>();
             SQLFailedRecord.SeekAllRecord(inserts, new List<SQLFailedRecord.ModifyRecord>(), null);
-            SQLFailedRecord.ClearAllRecord();
-            SQLFailedRecord.InsertRecord kept = Assert.Single(inserts);
-            Assert.Equal(ConnectionString.ServerDBName, kept.name_db);
-            Assert.Equal("table_check_H4", kept.name_tab);
-            Assert.Equal(ConnectionString.InsertEmployeeAssessSql(record, "H4", false), kept.param_insert);
+            File.Delete(SQLFailedRecord.FilePath);
+            Assert.Equal(new[] { ConnectionString.ServerDBName, ConnectionString.DBName }, inserts.Select(kept => kept.name_db));
+            Assert.All(inserts, kept => Assert.Equal("table_check_H4", kept.name_tab));
+            Assert.All(inserts, kept => Assert.Equal(ConnectionString.InsertEmployeeAssessSql(record, "H4", false), kept.param_insert));
         }
 
         [Fact]
@@ -92,8 +97,9 @@ namespace BIMS_ServerHostClient.Tests
             PermissionBLL.RunSql("DELETE FROM table_failed_sql", center);
             PermissionBLL.RunSql("DELETE FROM table_servermonitor_station", center);
             OdbcHelper.ExecuteNonQuery("REPLACE INTO table_employee_faceinfo VALUES ('U3', ?)", center, new byte[] { 4, 5 });
-            SQLFailedRecord.ClearAllRecord();
+            File.Delete(SQLFailedRecord.FilePath);
             PublicDBHelp.saveResult2DT_Insert_Failed(ConfigManager.ServerSQLIP, ConnectionString.ServerDBName, "table_idbinding", "(CodeID, WorkID) VALUES ('U1', 'H1')", "");
+            PublicDBHelp.saveResult2DT_Insert_Failed(ConfigManager.ServerSQLIP, ConnectionString.ServerDBName, "table_idbinding", "(CodeID, NoSuchColumn) VALUES ('U5', 'H1')", "");
             string target = String.Format("'{0}', '{1}', '{2}', '{3}'", ConfigManager.SQLIP, ConnectionString.DBName, ConfigManager.ServerSQLUser, ConfigManager.ServerSQLPassword);
             PermissionBLL.RunSql("INSERT INTO table_failed_sql (Sql_IP, Sql_DBName, Sql_DBUser, Sql_DBPassword, Sql_StrDetail) VALUES (" +
                 target + ", \"INSERT INTO table_idbinding VALUES ('U2', 'H1')\"), (" +
@@ -124,7 +130,9 @@ namespace BIMS_ServerHostClient.Tests
         {
             Assert.True(WaitFor(() => SQLServiceHARFSTest.Scalar("SELECT COUNT(*) FROM table_failed_sql", center).Equals(1L)));
             Assert.Equal("H1", SQLServiceHARFSTest.Scalar("SELECT WorkID FROM table_idbinding WHERE CodeID='U1'", center));
-            Assert.False(System.IO.File.Exists(SQLFailedRecord.FilePath));
+            List<SQLFailedRecord.InsertRecord> inserts = new List<SQLFailedRecord.InsertRecord>();
+            SQLFailedRecord.SeekAllRecord(inserts, new List<SQLFailedRecord.ModifyRecord>(), null);
+            Assert.Equal("(CodeID, NoSuchColumn) VALUES ('U5', 'H1')", Assert.Single(inserts).param_insert);
             Assert.Equal("H1", SQLServiceHARFSTest.Scalar("SELECT WorkID FROM table_idbinding WHERE CodeID='U2'", local));
             Assert.Equal(new byte[] { 4, 5 }, SQLServiceHARFSTest.Scalar("SELECT FaceFeature FROM table_employee_faceinfo WHERE WorkID='U3'", local));
             Assert.Equal("otherhost", SQLServiceHARFSTest.Scalar("SELECT Sql_IP FROM table_failed_sql", center));

@@ -109,69 +109,73 @@ namespace BIMS_RuntimeService
         public static void ExecuteClear()
         {
             ConfigManager.globalThreadSemaphore.WaitOne();
-
-            updateRecordQueryConfig();
-
-            DataTable dtEmployee = PermissionBLL.SelectEmployeeBaseInfo(
-                new BIMS_DBA.Model.NDBQuery_HARFSObjectBaseInfo(),
-                ConnectionString.connectionString);
-            if (dtEmployee.Rows.Count > 0)
+            try
             {
-                ModelHandler<NDBRecord_EmployeeDetails> objChuck = new ModelHandler<NDBRecord_EmployeeDetails>();
-                List<NDBRecord_EmployeeDetails> temp_list = objChuck.FillModel(dtEmployee);
-                dtEmployee.Clear();
-                objChuck.Dispose();
+                updateRecordQueryConfig();
 
-                temp_list.ForEach(item => { 
-                    //清除本入职员的录像文件
-                    try
-                    {
-                        DataTable dtTemp = PermissionBLL.SelectEmployeeAssess(mRecordQueryConfig, item.WorkID, ConnectionString.connectionString);
-                        if (null != dtTemp && dtTemp.Rows.Count > 0)
-                        { 
-                            ModelHandler<NDBRecord_HARFSObjectAssessment> objClunk = new ModelHandler<NDBRecord_HARFSObjectAssessment>();
-                            List<NDBRecord_HARFSObjectAssessment> temp_list2 = objClunk.FillModel(dtTemp);
-                            dtTemp.Clear();
-                            objClunk.Dispose();
+                DataTable dtEmployee = PermissionBLL.SelectEmployeeBaseInfo(
+                    new BIMS_DBA.Model.NDBQuery_HARFSObjectBaseInfo(),
+                    ConnectionString.connectionString);
+                if (dtEmployee.Rows.Count > 0)
+                {
+                    ModelHandler<NDBRecord_EmployeeDetails> objChuck = new ModelHandler<NDBRecord_EmployeeDetails>();
+                    List<NDBRecord_EmployeeDetails> temp_list = objChuck.FillModel(dtEmployee);
+                    dtEmployee.Clear();
+                    objChuck.Dispose();
 
-                            List<int> Keys = new List<int>();
-                            temp_list2.ForEach(item1 =>
-                            {
-                                try
+                    temp_list.ForEach(item => { 
+                        //清除本入职员的录像文件
+                        try
+                        {
+                            DataTable dtTemp = PermissionBLL.SelectEmployeeAssess(mRecordQueryConfig, item.WorkID, ConnectionString.connectionString);
+                            if (null != dtTemp && dtTemp.Rows.Count > 0)
+                            { 
+                                ModelHandler<NDBRecord_HARFSObjectAssessment> objClunk = new ModelHandler<NDBRecord_HARFSObjectAssessment>();
+                                List<NDBRecord_HARFSObjectAssessment> temp_list2 = objClunk.FillModel(dtTemp);
+                                dtTemp.Clear();
+                                objClunk.Dispose();
+
+                                List<int> Keys = new List<int>();
+                                temp_list2.ForEach(item1 =>
                                 {
-                                    bool file_exist = File.Exists(item1.RecordPath);
-                                    if (file_exist)
-                                        File.Delete(item1.RecordPath);
-                                    Keys.Add(item1.OnlyKey);                                  
-                                }
-                                catch (Exception ex)
-                                {
-                                    Trace.TraceError(ex.ToString());
-                                }
-                            });
-                            temp_list2.Clear();
+                                    try
+                                    {
+                                        bool file_exist = File.Exists(item1.RecordPath);
+                                        if (file_exist)
+                                            File.Delete(item1.RecordPath);
+                                        Keys.Add(item1.OnlyKey);                                  
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        Trace.TraceError(ex.ToString());
+                                    }
+                                });
+                                temp_list2.Clear();
 
-                            string file_sql = ConnectionString.UpdateFileDeleteFlagSql(item.WorkID, Keys);
-                            if (file_sql.Length > 0)
-                                PermissionBLL.RunSql(file_sql, ConnectionString.connectionString);
-                            Keys = null;                            
-                        } 
-                    }
-                    catch (Exception ex)
-                    {
-                        System.Diagnostics.Trace.TraceError(ex.ToString());
-                    }  
-                });
-                temp_list.Clear();
+                                string file_sql = ConnectionString.UpdateFileDeleteFlagSql(item.WorkID, Keys);
+                                if (file_sql.Length > 0)
+                                    PermissionBLL.RunSql(file_sql, ConnectionString.connectionString);
+                                Keys = null;                            
+                            } 
+                        }
+                        catch (Exception ex)
+                        {
+                            System.Diagnostics.Trace.TraceError(ex.ToString());
+                        }  
+                    });
+                    temp_list.Clear();
+                }
+
+                if (null != hEventDoClearOnce)
+                {
+                    hEventDoClearOnce.BeginInvoke(null, null, null, null);                
+                }
+                Trace.TraceInformation("执行一次录像文件清理完毕(执行时间:" + DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss") + ")");
             }
-
-            if (null != hEventDoClearOnce)
+            finally
             {
-                hEventDoClearOnce.BeginInvoke(null, null, null, null);                
+                ConfigManager.globalThreadSemaphore.Release();
             }
-            Trace.TraceInformation("执行一次录像文件清理完毕(执行时间:" + DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss") + ")");
-
-            ConfigManager.globalThreadSemaphore.Release();
         }
     }
 

@@ -57,9 +57,14 @@ namespace BIMS_RuntimeObject.XMLConfig
             {
                 Records all = Load();
                 all.Inserts.Add(record);
-                using (FileStream fs = File.Create(FilePath))
-                    mSerializer.Serialize(fs, all);
+                Save(all);
             }
+        }
+
+        private static void Save(Records all)
+        {
+            using (FileStream fs = File.Create(FilePath))
+                mSerializer.Serialize(fs, all);
         }
 
         /// <summary>
@@ -76,11 +81,19 @@ namespace BIMS_RuntimeObject.XMLConfig
         }
 
         /// <summary>
-        /// 清空全部记录
+        /// 清除已读出的全部记录(前 readInserts/readModifies 条)，保留其中重新执行仍失败的记录及读出后新增的记录
         /// </summary>
-        public static void ClearAllRecord()
+        public static void ClearAllRecord(int readInserts, int readModifies, List<InsertRecord> failedInserts, List<ModifyRecord> failedModifies)
         {
-            lock (mLock) File.Delete(FilePath);
+            lock (mLock)
+            {
+                Records all = Load();
+                all.Inserts.RemoveRange(0, readInserts);
+                all.Inserts.InsertRange(0, failedInserts);
+                all.Modifies.RemoveRange(0, readModifies);
+                all.Modifies.InsertRange(0, failedModifies);
+                Save(all);
+            }
         }
     }
 }

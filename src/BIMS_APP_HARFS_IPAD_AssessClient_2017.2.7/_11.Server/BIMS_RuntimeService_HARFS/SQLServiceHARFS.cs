@@ -217,7 +217,7 @@ namespace BIMS_RuntimeService
                 Trace.TraceError(errinfo);
             }
             else return true;
-            PublicDBHelp.saveResult2DT_Insert_Failed(ConfigManager.ServerSQLIP, ConnectionString.ServerDBName, ConnectionString.check_prefix + id_worker,
+            PublicDBHelp.saveResult2DT_Insert_Failed(ConfigManager.SQLIP, ConnectionString.DBName, ConnectionString.check_prefix + id_worker,
                 ConnectionString.InsertEmployeeAssessSql(record, id_worker, false), "");
             return false;
         }
@@ -414,15 +414,19 @@ namespace BIMS_RuntimeService
 
                     List<SQLFailedRecord.InsertRecord> ls_in = new List<SQLFailedRecord.InsertRecord>();
                     List<SQLFailedRecord.ModifyRecord> ls_md = new List<SQLFailedRecord.ModifyRecord>();
+                    List<SQLFailedRecord.InsertRecord> ls_in_failed = new List<SQLFailedRecord.InsertRecord>();
+                    List<SQLFailedRecord.ModifyRecord> ls_md_failed = new List<SQLFailedRecord.ModifyRecord>();
                     try
                     {
                         SQLFailedRecord.SeekAllRecord(ls_in, ls_md, null);
+                        int count_in = ls_in.Count, count_md = ls_md.Count;
 
                         #region 逐条处理“插入记录”
                         Parallel.ForEach(ls_in, (item) =>
                         {
                             String url2 = ConnectionString.GenerateConnectStr(item.ip_sql, item.name_db, item.user_sql, item.pwd_sql);
-                            PermissionBLL.RunSql(String.Format(@"INSERT INTO {0} {1};", item.name_tab, item.param_insert), url2);
+                            if (!PermissionBLL.RunSql(String.Format(@"INSERT INTO {0} {1};", item.name_tab, item.param_insert), url2))
+                                lock (ls_in_failed) ls_in_failed.Add(item);
                         });
                         ls_in.Clear();
                         #endregion
@@ -430,12 +434,13 @@ namespace BIMS_RuntimeService
                         Parallel.ForEach(ls_md, (item) =>
                         {
                             String url2 = ConnectionString.GenerateConnectStr(item.ip_sql, item.name_db, item.user_sql, item.pwd_sql);
-                            PermissionBLL.RunSql(String.Format(@"{0};", item.param_modify), url2);
+                            if (!PermissionBLL.RunSql(String.Format(@"{0};", item.param_modify), url2))
+                                lock (ls_md_failed) ls_md_failed.Add(item);
                         });
                         ls_md.Clear();
                         #endregion
-                        //清除结点数据
-                        SQLFailedRecord.ClearAllRecord();
+                        //清除结点数据(重新执行仍失败的记录保留，下次再上传)
+                        SQLFailedRecord.ClearAllRecord(count_in, count_md, ls_in_failed, ls_md_failed);
                     }
                     catch (Exception ex)
                     {
