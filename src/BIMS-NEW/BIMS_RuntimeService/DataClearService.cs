@@ -39,7 +39,7 @@ namespace BIMS_RuntimeService
         /// <summary>
         /// 停止数据清理服务
         /// </summary>
-        public static void SstopService()
+        public static void StopService()
         {
             VideoRecordFilesClearObj.Stop();
             LogFilesClearObj.Stop();
@@ -85,7 +85,7 @@ namespace BIMS_RuntimeService
             {
                 _taskTimer = new Timer();
                 _taskTimer.Interval = ConfigManager.iPlanClearInterval * 60 * 60 * 1000;
-                _taskTimer.Elapsed += (param0, param1) =>
+                _taskTimer.Elapsed += (sender, e) =>
                 {
                     ExecuteClear(); 
                 };
@@ -118,10 +118,10 @@ namespace BIMS_RuntimeService
                     ConnectionString.connectionString);
                 if (dtEmployee.Rows.Count > 0)
                 {
-                    ModelHandler<NDBRecord_EmployeeDetails> objChuck = new ModelHandler<NDBRecord_EmployeeDetails>();
-                    List<NDBRecord_EmployeeDetails> temp_list = objChuck.FillModel(dtEmployee);
+                    ModelHandler<NDBRecord_EmployeeDetails> mhEmployee = new ModelHandler<NDBRecord_EmployeeDetails>();
+                    List<NDBRecord_EmployeeDetails> temp_list = mhEmployee.FillModel(dtEmployee);
                     dtEmployee.Clear();
-                    objChuck.Dispose();
+                    mhEmployee.Dispose();
 
                     temp_list.ForEach(item => { 
                         //清除本入职员的录像文件
@@ -130,10 +130,10 @@ namespace BIMS_RuntimeService
                             DataTable dtTemp = PermissionBLL.SelectEmployeeAssess(mRecordQueryConfig, item.WorkID, ConnectionString.connectionString);
                             if (null != dtTemp && dtTemp.Rows.Count > 0)
                             { 
-                                ModelHandler<NDBRecord_HARFSObjectAssessment> objClunk = new ModelHandler<NDBRecord_HARFSObjectAssessment>();
-                                List<NDBRecord_HARFSObjectAssessment> temp_list2 = objClunk.FillModel(dtTemp);
+                                ModelHandler<NDBRecord_HARFSObjectAssessment> mhAssess = new ModelHandler<NDBRecord_HARFSObjectAssessment>();
+                                List<NDBRecord_HARFSObjectAssessment> temp_list2 = mhAssess.FillModel(dtTemp);
                                 dtTemp.Clear();
-                                objClunk.Dispose();
+                                mhAssess.Dispose();
 
                                 List<int> Keys = new List<int>();
                                 temp_list2.ForEach(item1 =>
@@ -202,7 +202,7 @@ namespace BIMS_RuntimeService
             {
                 _taskTimer = new Timer();
                 _taskTimer.Interval = ConfigManager.iPlanClearLogFileInterval * 60 * 60 * 1000;
-                _taskTimer.Elapsed += (param0, param1) =>
+                _taskTimer.Elapsed += (sender, e) =>
                 {
                     ExecuteClear();
                 };
@@ -280,7 +280,7 @@ namespace BIMS_RuntimeService
             {
                 _taskTimer = new Timer();
                 _taskTimer.Interval = 1000 * 60 * 100;// 以100分钟的间期运行 备份任务  
-                _taskTimer.Elapsed += (param0, param1) =>
+                _taskTimer.Elapsed += (sender, e) =>
                 {
                     BackupDB();
                 };

@@ -89,7 +89,7 @@ namespace BIMS_RuntimeService
             worker_upload = new BackgroundWorker();
             worker_upload.WorkerReportsProgress = true;
             worker_upload.WorkerSupportsCancellation = true;
-            worker_upload.DoWork += dataUpdateWorker_DoWork;
+            worker_upload.DoWork += worker_upload_DoWork;
 
             worker_dataUpdate = new BackgroundWorker();
             worker_dataUpdate.WorkerReportsProgress = true;
@@ -266,7 +266,7 @@ namespace BIMS_RuntimeService
 
                 #region 检测数据库连接
 
-                //保证中心数据库的连接
+                //保证本地数据库的连接
                 if (!bIsConnected)
                 {
                     if (!NetBaseHelper.PingIP(ConfigManager.SQLIP, 120))
@@ -372,7 +372,7 @@ namespace BIMS_RuntimeService
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private static void dataUpdateWorker_DoWork(object sender, DoWorkEventArgs e)
+        private static void worker_upload_DoWork(object sender, DoWorkEventArgs e)
         {
             Trace.TraceInformation("数据上传/下载服务已启动。");
             bool bIsConnected = false;//标志与当前要操作的数据库是否已经连接成功
@@ -424,8 +424,8 @@ namespace BIMS_RuntimeService
                         #region 逐条处理“插入记录”
                         Parallel.ForEach(ls_in, (item) =>
                         {
-                            String url2 = ConnectionString.GenerateConnectStr(item.ip_sql, item.name_db, item.user_sql, item.pwd_sql);
-                            if (!PermissionBLL.RunSql(String.Format(@"INSERT INTO {0} {1};", item.name_tab, item.param_insert), url2))
+                            String connStr = ConnectionString.GenerateConnectStr(item.ip_sql, item.name_db, item.user_sql, item.pwd_sql);
+                            if (!PermissionBLL.RunSql(String.Format(@"INSERT INTO {0} {1};", item.name_tab, item.param_insert), connStr))
                                 lock (ls_in_failed) ls_in_failed.Add(item);
                         });
                         ls_in.Clear();
@@ -433,8 +433,8 @@ namespace BIMS_RuntimeService
                         #region 逐条处理“修改记录”
                         Parallel.ForEach(ls_md, (item) =>
                         {
-                            String url2 = ConnectionString.GenerateConnectStr(item.ip_sql, item.name_db, item.user_sql, item.pwd_sql);
-                            if (!PermissionBLL.RunSql(String.Format(@"{0};", item.param_modify), url2))
+                            String connStr = ConnectionString.GenerateConnectStr(item.ip_sql, item.name_db, item.user_sql, item.pwd_sql);
+                            if (!PermissionBLL.RunSql(String.Format(@"{0};", item.param_modify), connStr))
                                 lock (ls_md_failed) ls_md_failed.Add(item);
                         });
                         ls_md.Clear();
@@ -500,9 +500,9 @@ namespace BIMS_RuntimeService
                                     }
                                 }
                             }
-                            catch (Exception ex_generatCon)
+                            catch (Exception ex)
                             {
-                                Trace.TraceError(ex_generatCon.ToString());
+                                Trace.TraceError(ex.ToString());
                             }
                         });
                     }

@@ -28,7 +28,7 @@ namespace BIMS_RuntimeService
         /// <returns></returns>  
         [DllImport("User32.dll")]
         private static extern bool GetLastInputInfo(ref LASTINPUTINFO plii);
-        private static LASTINPUTINFO lastInPut = new LASTINPUTINFO();
+        private static LASTINPUTINFO lastInput = new LASTINPUTINFO();
 
         static TimeCountService()
         {
@@ -86,11 +86,11 @@ namespace BIMS_RuntimeService
                     return;
                 }
 
-                lastInPut.cbSize = (uint)Marshal.SizeOf(lastInPut);
-                GetLastInputInfo(ref lastInPut);
-                long elapsedSec = unchecked((uint)Environment.TickCount - lastInPut.dwTime);
+                lastInput.cbSize = (uint)Marshal.SizeOf(lastInput);
+                GetLastInputInfo(ref lastInput);
+                long elapsedMs = unchecked((uint)Environment.TickCount - lastInput.dwTime);
 
-                if (elapsedSec >= 20 * 60 * 1000)//用户20分钟无操作
+                if (elapsedMs >= 20 * 60 * 1000)//用户20分钟无操作
                 {
                     //清空当前的用户身份
                     ConfigManager.WorkID = string.Empty;

@@ -20,7 +20,7 @@ namespace BIMS_ServerHostClient
 
             SQLServiceHARFS.thread_upload_stop();
             MySQLDBAutoBackupService.Stop();
-            DataClearService.SstopService();
+            DataClearService.StopService();
             TimeCountService.StopService();
         }
     }
