@@ -114,7 +114,7 @@ namespace BIMS_RuntimeService
                 updateRecordQueryConfig();
 
                 DataTable dtEmployee = PermissionBLL.SelectEmployeeBaseInfo(
-                    new BIMS_DBA.Model.NDBQuery_HARFSObjectBaseInfo(),
+                    new NDBQuery_HARFSObjectBaseInfo(),
                     ConnectionString.connectionString);
                 if (dtEmployee.Rows.Count > 0)
                 {
@@ -140,8 +140,7 @@ namespace BIMS_RuntimeService
                                 {
                                     try
                                     {
-                                        bool file_exist = File.Exists(item1.RecordPath);
-                                        if (file_exist)
+                                        if (File.Exists(item1.RecordPath))
                                             File.Delete(item1.RecordPath);
                                         Keys.Add(item1.OnlyKey);                                  
                                     }
@@ -155,12 +154,11 @@ namespace BIMS_RuntimeService
                                 string file_sql = ConnectionString.UpdateFileDeleteFlagSql(item.WorkID, Keys);
                                 if (file_sql.Length > 0)
                                     PermissionBLL.RunSql(file_sql, ConnectionString.connectionString);
-                                Keys = null;                            
                             } 
                         }
                         catch (Exception ex)
                         {
-                            System.Diagnostics.Trace.TraceError(ex.ToString());
+                            Trace.TraceError(ex.ToString());
                         }  
                     });
                     temp_list.Clear();
@@ -337,7 +335,7 @@ namespace BIMS_RuntimeService
                     var p = new Process();
                     p.StartInfo.WorkingDirectory = workPath;
                     p.StartInfo.FileName = batName;
-                    p.StartInfo.Arguments = string.Format("10");
+                    p.StartInfo.Arguments = "10";
                     p.StartInfo.CreateNoWindow = true;
                     p.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                     p.Start();
@@ -396,7 +394,7 @@ echo .
 ", mysqlSetupPath, bck_dir, db_name, ConfigManager.ServerSQLUser, ConfigManager.ServerSQLPassword
                 );
                 File.WriteAllText(bck_cmd_file_path, "");
-                File.AppendAllText(bck_cmd_file_path, shContents, System.Text.Encoding.GetEncoding("GB2312"));
+                File.AppendAllText(bck_cmd_file_path, shContents, Encoding.GetEncoding("GB2312"));
             }
             catch
             {

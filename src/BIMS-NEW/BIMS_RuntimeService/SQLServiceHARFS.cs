@@ -132,7 +132,7 @@ namespace BIMS_RuntimeService
             Parallel.Invoke(new Action[]{
                 ()=>{
                     Dic_EMPLOYEE.Clear();
-                    DataTable dt = BIMS_DBA.BLL.PermissionBLL.SelectEmployeeBaseInfo(new NDBQuery_HARFSObjectBaseInfo() { IfCheck = "1" }, ConnectionString.LocalConnectionString);
+                    DataTable dt = PermissionBLL.SelectEmployeeBaseInfo(new NDBQuery_HARFSObjectBaseInfo() { IfCheck = "1" }, ConnectionString.LocalConnectionString);
                     if (dt != null && dt.Rows.Count > 0)
                     {
                         ModelHandler<NDBRecord_EmployeeDetails> mh = new ModelHandler<NDBRecord_EmployeeDetails>();
@@ -194,12 +194,10 @@ namespace BIMS_RuntimeService
         /// <param name="record"></param>
         public static bool upload_record_assess_to_center(String id_worker, NDBRecord_HARFSObjectAssessment record)
         {
-            String errinfo = null;
             if (!PermissionBLL.TableIsExistByTableName(ConnectionString.check_prefix + id_worker, ConnectionString.connectionString)) PermissionBLL.AddEmployeeAssessTable(id_worker, ConnectionString.connectionString);
             if (!PermissionBLL.InsertEmployeeAssess(record, id_worker, ConnectionString.connectionString))
             {
-                errinfo = "上传员工(工号=" + id_worker + ")考核记录失败[_EmployeeTable.InsertRecord()==false]";
-                Trace.TraceError(errinfo);
+                Trace.TraceError("上传员工(工号=" + id_worker + ")考核记录失败[_EmployeeTable.InsertRecord()==false]");
             }
             else return true;
             PublicDBHelp.saveResult2DT_Insert_Failed(ConfigManager.ServerSQLIP, ConnectionString.ServerDBName, ConnectionString.check_prefix + id_worker,
@@ -209,12 +207,10 @@ namespace BIMS_RuntimeService
 
         public static bool upload_record_assess_to_local(String id_worker, NDBRecord_HARFSObjectAssessment record)
         {
-            String errinfo = null;
             if (!PermissionBLL.TableIsExistByTableName(ConnectionString.check_prefix + id_worker, ConnectionString.LocalConnectionString)) PermissionBLL.AddEmployeeAssessTable(id_worker, ConnectionString.LocalConnectionString);
             if (!PermissionBLL.InsertEmployeeAssess(record, id_worker, ConnectionString.LocalConnectionString))
             {
-                errinfo = "上传员工(工号=" + id_worker + ")考核记录失败[_EmployeeTable.InsertRecord()==false]";
-                Trace.TraceError(errinfo);
+                Trace.TraceError("上传员工(工号=" + id_worker + ")考核记录失败[_EmployeeTable.InsertRecord()==false]");
             }
             else return true;
             PublicDBHelp.saveResult2DT_Insert_Failed(ConfigManager.SQLIP, ConnectionString.DBName, ConnectionString.check_prefix + id_worker,
@@ -232,10 +228,10 @@ namespace BIMS_RuntimeService
             NDBRecord_CARD record = new NDBRecord_CARD();
             record.CardID = cardID; 
             record.StationIP = ConfigManager.SQLIP;
-            BIMS_DBA.BLL.PermissionBLL.UpdateEmployeeCardInfo(record, ConnectionString.connectionString);
+            PermissionBLL.UpdateEmployeeCardInfo(record, ConnectionString.connectionString);
             if (imageData != null)
             {
-                BIMS_DBA.BLL.PermissionBLL.UploadImage(cardID, imageData, ConnectionString.connectionString);
+                PermissionBLL.UploadImage(cardID, imageData, ConnectionString.connectionString);
             }
         }
         #endregion
@@ -322,7 +318,7 @@ namespace BIMS_RuntimeService
                             if (dtnew > lastmodifytime) { bNeedUpdate = true; }
                         }
 
-                        if (bNeedUpdate == true)
+                        if (bNeedUpdate)
                         {
                             load_data_from_local();
                             lastmodifytime = DateTime.Now;
@@ -618,7 +614,7 @@ namespace BIMS_RuntimeService
                          }
                      }
                 }
-                String filename2 = record.CreatedTime.ToString("yyyyMMddHHmmss") + "." + "avi";     
+                String filename2 = record.CreatedTime.ToString("yyyyMMddHHmmss") + ".avi";     
                try
                 {
                     FileInfo[] files = new DirectoryInfo(ConfigManager.ADFilePath).GetFiles();

@@ -58,7 +58,7 @@ namespace BIMS_RuntimeService
             }
             catch (Exception ex)
             {
-                System.Diagnostics.Trace.TraceError("执行TimeCountService.StartService()时发生异常：{0}", ex);
+                Trace.TraceError("执行TimeCountService.StartService()时发生异常：{0}", ex);
                 return false;
             }
 
