@@ -153,7 +153,7 @@ namespace BIMS_RuntimeService
 
                                 string file_sql = ConnectionString.UpdateFileDeleteFlagSql(item.WorkID, Keys);
                                 if (file_sql.Length > 0)
-                                    PermissionBLL.RunSql(file_sql, ConnectionString.connectionString);
+                                    PermissionBLL.RunSql(file_sql, ConnectionString.connectionString, Keys.Cast<object>().ToArray());
                             } 
                         }
                         catch (Exception ex)

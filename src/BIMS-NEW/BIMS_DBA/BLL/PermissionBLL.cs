@@ -17,22 +17,24 @@ namespace BIMS_DBA.BLL
         public static DataTable SelectEmployeeBaseInfo(NDBQuery_HARFSObjectBaseInfo query, string connStr)
         {
             string sql = "SELECT * FROM " + ConnectionString.TABEmployeeDetails;
-            if (query.IfCheck.Length > 0) sql += " WHERE IfCheck=" + OdbcHelper.Quote(query.IfCheck);
-            return OdbcHelper.ExecuteDataTable(sql, connStr);
+            List<object> values = new List<object>();
+            if (query.IfCheck.Length > 0) { sql += " WHERE IfCheck=?"; values.Add(query.IfCheck); }
+            return OdbcHelper.ExecuteDataTable(sql, connStr, values.ToArray());
         }
 
         public static DataTable SelectEmployeeAssess(NDBQuery_HARFSObjectAssessment query, string workID, string connStr)
         {
             string sql = "SELECT * FROM " + ConnectionString.check_prefix + workID + " WHERE 1=1";
-            if (query.bUseDateTime) sql += " AND RecordTime BETWEEN " + OdbcHelper.Quote(query.recordTime1) + " AND " + OdbcHelper.Quote(query.recordTime2);
-            if (query.bUseStandardFlag) sql += " AND IsStandard=" + query.IsStandard;
-            if (query.FileHasDelete >= 0) sql += " AND FileHasDelete=" + query.FileHasDelete;
-            return OdbcHelper.ExecuteDataTable(sql, connStr);
+            List<object> values = new List<object>();
+            if (query.bUseDateTime) { sql += " AND RecordTime BETWEEN ? AND ?"; values.Add(query.recordTime1); values.Add(query.recordTime2); }
+            if (query.bUseStandardFlag) { sql += " AND IsStandard=?"; values.Add(query.IsStandard); }
+            if (query.FileHasDelete >= 0) { sql += " AND FileHasDelete=?"; values.Add(query.FileHasDelete); }
+            return OdbcHelper.ExecuteDataTable(sql, connStr, values.ToArray());
         }
 
         public static bool TableIsExistByTableName(string tableName, string connStr)
         {
-            DataTable dt = OdbcHelper.ExecuteDataTable("SELECT COUNT(*) FROM information_schema.TABLES WHERE TABLE_SCHEMA=DATABASE() AND TABLE_NAME=" + OdbcHelper.Quote(tableName), connStr);
+            DataTable dt = OdbcHelper.ExecuteDataTable("SELECT COUNT(*) FROM information_schema.TABLES WHERE TABLE_SCHEMA=DATABASE() AND TABLE_NAME=?", connStr, tableName);
             return dt.Rows.Count > 0 && Convert.ToInt32(dt.Rows[0][0]) > 0;
         }
 
@@ -50,9 +52,9 @@ namespace BIMS_DBA.BLL
             return RunSql(ConnectionString.InsertEmployeeAssessSql(record, workID, true), connStr);
         }
 
-        public static bool RunSql(string sql, string connStr)
+        public static bool RunSql(string sql, string connStr, params object[] values)
         {
-            return OdbcHelper.ExecuteNonQuery(sql, connStr) >= 0;
+            return OdbcHelper.ExecuteNonQuery(sql, connStr, values) >= 0;
         }
 
         /// <summary>
@@ -76,9 +78,10 @@ namespace BIMS_DBA.BLL
         public static DataTable SelectIDBinding(string codeID, string workID, string connStr)
         {
             string sql = "SELECT CodeID, WorkID FROM " + ConnectionString.TABIDBinding + " WHERE 1=1";
-            if (codeID.Length > 0) sql += " AND CodeID=" + OdbcHelper.Quote(codeID);
-            if (workID.Length > 0) sql += " AND WorkID=" + OdbcHelper.Quote(workID);
-            return OdbcHelper.ExecuteDataTable(sql, connStr);
+            List<object> values = new List<object>();
+            if (codeID.Length > 0) { sql += " AND CodeID=?"; values.Add(codeID); }
+            if (workID.Length > 0) { sql += " AND WorkID=?"; values.Add(workID); }
+            return OdbcHelper.ExecuteDataTable(sql, connStr, values.ToArray());
         }
 
         /// <summary>
@@ -92,12 +95,12 @@ namespace BIMS_DBA.BLL
         public static List<NDBRecord_Model> SelectFailedSql(NDBQuery_FAILEDSQL query, string connStr)
         {
             using (ModelHandler<NDBRecord_FAILEDSQL> mh = new ModelHandler<NDBRecord_FAILEDSQL>())
-                return new List<NDBRecord_Model>(mh.FillModel(OdbcHelper.ExecuteDataTable("SELECT * FROM table_failed_sql WHERE Sql_IP=" + OdbcHelper.Quote(query.Sql_IP), connStr)));
+                return new List<NDBRecord_Model>(mh.FillModel(OdbcHelper.ExecuteDataTable("SELECT * FROM table_failed_sql WHERE Sql_IP=?", connStr, query.Sql_IP)));
         }
 
         public static bool DelFailedSql(int onlyKey, string connStr)
         {
-            return RunSql("DELETE FROM table_failed_sql WHERE OnlyKey=" + onlyKey, connStr);
+            return RunSql("DELETE FROM table_failed_sql WHERE OnlyKey=?", connStr, onlyKey);
         }
 
         /// <summary>
@@ -105,8 +108,7 @@ namespace BIMS_DBA.BLL
         /// </summary>
         public static bool UpdateEmployeeCardInfo(NDBRecord_CARD record, string connStr)
         {
-            return RunSql("INSERT INTO table_card (CardID, StationIP) VALUES (" + OdbcHelper.Quote(record.CardID) + ", " + OdbcHelper.Quote(record.StationIP) +
-                ") ON DUPLICATE KEY UPDATE StationIP=VALUES(StationIP)", connStr);
+            return RunSql("INSERT INTO table_card (CardID, StationIP) VALUES (?, ?) ON DUPLICATE KEY UPDATE StationIP=VALUES(StationIP)", connStr, record.CardID, record.StationIP);
         }
 
         public static bool UploadImage(string cardID, byte[] imageData, string connStr)
@@ -134,7 +136,7 @@ namespace BIMS_DBA.BLL
 
         public static DataTable SelectSTDVideoFileBackup(NDBQuery_STDVideoFileBackup query, string connStr)
         {
-            return OdbcHelper.ExecuteDataTable("SELECT * FROM table_stdvideo_backup WHERE Flag=" + query.Flag, connStr);
+            return OdbcHelper.ExecuteDataTable("SELECT * FROM table_stdvideo_backup WHERE Flag=?", connStr, query.Flag);
         }
 
         /// <summary>

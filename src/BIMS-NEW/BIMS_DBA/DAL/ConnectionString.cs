@@ -53,12 +53,12 @@ namespace BIMS_DBA.DAL
         }
 
         /// <summary>
-        /// 将考核记录标记为录像文件已删除，无记录时返回 ""
+        /// 将考核记录标记为录像文件已删除(keys 依次对应语句中的 ? 参数)，无记录时返回 ""
         /// </summary>
         public static string UpdateFileDeleteFlagSql(string workID, List<int> keys)
         {
             if (keys.Count == 0) return "";
-            return "UPDATE " + check_prefix + workID + " SET FileHasDelete=1 WHERE OnlyKey IN (" + String.Join(",", keys) + ")";
+            return "UPDATE " + check_prefix + workID + " SET FileHasDelete=1 WHERE OnlyKey IN (" + String.Join(",", keys.ConvertAll(key => "?")) + ")";
         }
 
         /// <summary>

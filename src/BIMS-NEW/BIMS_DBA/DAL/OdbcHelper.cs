@@ -36,15 +36,19 @@ namespace BIMS_DBA.DAL
         }
 
         /// <summary>
-        /// 执行查询语句，失败返回空表
+        /// 执行查询语句(values 依次对应语句中的 ? 参数)，失败返回空表
         /// </summary>
-        public static DataTable ExecuteDataTable(string sql, string connStr)
+        public static DataTable ExecuteDataTable(string sql, string connStr, params object[] values)
         {
             try
             {
                 DataTable dt = new DataTable();
                 using (OdbcDataAdapter da = new OdbcDataAdapter(sql, connStr))
+                {
+                    foreach (object value in values)
+                        da.SelectCommand.Parameters.AddWithValue("?", value);
                     da.Fill(dt);
+                }
                 return dt;
             }
             catch (Exception ex)
